@@ -12,10 +12,7 @@ using System.Collections.Generic;
 // 5.5 frames.
 public class FPSCounter
 {
-    /// <summary>
-    /// Starts at 100 so the first interval's average is pulled down rather than dividing by zero.
-    /// </summary>
-    private int frames = 100;
+    private int frames = 0;
     private float accum = 0.0f;
     private float timeleft = 0.0f;
     public float current = 0f;

@@ -45,7 +45,7 @@ public class Page_GameTip : MonoBehaviour
     {
 		// Resets the shared fade flag so a value left from an earlier run cannot start the fade at
 		// once.
-		PlayerPrefs.SetInt("fade", 0);
+		PlayerPrefs.SetInt(_mFadeState, 0);
 
 		_mBg = transform.Find("BG").GetComponent<Image>();
 		_mBgCol = _mBg.color;
