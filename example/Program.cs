@@ -21,6 +21,7 @@ if (args.Length > 0)
 }
 
 string shown = "";
+int frames = 0;
 for (string line = ""; line != null; line = Console.ReadLine())
 {
     // The button named by the line, if one is shown.
@@ -30,11 +31,12 @@ for (string line = ""; line != null; line = Console.ReadLine())
     for (int i = 0; i < 300; ++i)
     {
         Engine.RunFrame(1f / 60);
+        ++frames;
         string screen = string.Join("\n", UnityEngine.Object.FindObjectsOfType<Component>()
             .Select(c => c is Text t ? t.text : c is Button ? "[" + c.name + "]" : null).Where(s => s != null));
         if (screen != shown)
         {
-            Console.WriteLine("---- screen ----\n" + (shown = screen));
+            Console.WriteLine($"---- screen at {frames / 60f:0.00} s ----\n" + (shown = screen));
         }
     }
 }
