@@ -164,11 +164,11 @@ public class LauncherTests
         Assert.Contains("order abc", _mErrors.ToString());
         Assert.DoesNotContain("d ran", _mErrors.ToString());
 
+        Directory.CreateDirectory(dir + "/pb");
+        File.WriteAllText(dir + "/pb/0_pb.lua", "require 'pb'");
         foreach (string path in new[] { dir + "/none", dir + "/pb" })
         {
             typeof(LuaManager).GetField("hasInit", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-            Directory.CreateDirectory(dir + "/pb");
-            File.WriteAllText(dir + "/pb/0_pb.lua", "require 'pb'");
             LuaManager.Init(path, false);
         }
         Assert.Contains("don't exists directory:" + dir + "/none", _mErrors.ToString());
