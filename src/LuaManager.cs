@@ -97,42 +97,47 @@ public class LuaManager
 			}
 			else
 			{
-                AssetBundle bundle = ResourceLoadManager.getRes(luaPath, typeof(AssetBundle), eLoadResPath.STREAMINGASSETPATH) as AssetBundle;
-
-                if (bundle != null)
+                try
                 {
-                    TextAsset[] textFiles = bundle.LoadAllAssets<TextAsset>();
+                    AssetBundle bundle = ResourceLoadManager.getRes(luaPath, typeof(AssetBundle), eLoadResPath.STREAMINGASSETPATH) as AssetBundle;
 
-                    //排序 0_开头优先加载
-
-                    System.Array.Sort(textFiles, (TextAsset a, TextAsset b) =>
+                    if (bundle != null)
                     {
+                        TextAsset[] textFiles = bundle.LoadAllAssets<TextAsset>();
 
-                        // Sorting by asset name keeps the same 0_-first load order as folder mode.
-                        return a.name.CompareTo(b.name);
+                        //排序 0_开头优先加载
+
+                        System.Array.Sort(textFiles, (TextAsset a, TextAsset b) =>
+                        {
+
+                            // Sorting by asset name keeps the same 0_-first load order as folder mode.
+                            return a.name.CompareTo(b.name);
+                        }
+
+                            );
+
+                        for (int i = 0, imax = textFiles.Length; i < imax; ++i)
+                        {
+
+                            TextAsset ta = textFiles[i];
+
+
+                            luaEnv.DoString(ta.text, ta.name, null);
+
+                        }
                     }
-
-                        );
-
-                    for (int i = 0, imax = textFiles.Length; i < imax; ++i)
+                    else
                     {
-
-                        TextAsset ta = textFiles[i];
-
-
-                        luaEnv.DoString(ta.text, ta.name, null);
-
+                        DLoger.LogError("Lua脚本加载失败!");
                     }
                 }
-                else
+                finally
                 {
-                    DLoger.LogError("Lua脚本加载失败!");
+                    // Both bundles are released after loading, whether or not the Lua bundle was found or a
+                    // script failed; the scripts that ran are already held by luaEnv.
+                    ResourceLoadManager.unloadNoAutoRelease(luaPath, typeof(AssetBundle), eLoadResPath.STREAMINGASSETPATH);
+                    ResourceLoadManager.unloadNoAutoRelease(pbluaPath, typeof(AssetBundle), eLoadResPath.STREAMINGASSETPATH);
                 }
-
-                // Both bundles are released after loading whether or not the Lua bundle was found;
-                // the scripts are already held by luaEnv.
-                ResourceLoadManager.unloadNoAutoRelease(luaPath, typeof(AssetBundle), eLoadResPath.STREAMINGASSETPATH);
-                ResourceLoadManager.unloadNoAutoRelease(pbluaPath, typeof(AssetBundle), eLoadResPath.STREAMINGASSETPATH);
             }
 
 		} catch (Exception e) {

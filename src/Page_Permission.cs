@@ -125,8 +125,9 @@ public class Page_Permission : MonoBehaviour
     {
         if (mResourceObj != null)
         {
-            // Unloading the prefab asset itself relies on the clone already holding what it needs.
-            Resources.UnloadAsset(mResourceObj);
+            // A prefab can't be unloaded on its own: drop the reference and let unused assets go.
+            mResourceObj = null;
+            Resources.UnloadUnusedAssets();
         }
 
         // Destroy is deferred, so OnDestroy and OnRelease run after the callback below.

@@ -235,7 +235,14 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object => Load(path) as T;
 
-        public static void UnloadAsset(Object assetToUnload) { }
+        // Individual assets only, as in the engine: a GameObject, a Component or a bundle is refused.
+        public static void UnloadAsset(Object assetToUnload)
+        {
+            if (assetToUnload is GameObject || assetToUnload is Component || assetToUnload is AssetBundle)
+                throw new ArgumentException("UnloadAsset takes individual assets, not a " + assetToUnload.GetType().Name);
+        }
+
+        public static void UnloadUnusedAssets() { }
 
         // The stand-in's own prefab form: a line a child, its path then its components
         // (UnityEngine.UI's), with '-' before the path of one that starts hidden. Not in the scene.
