@@ -115,7 +115,7 @@ public class Page_GameTip : MonoBehaviour
     {
 		float total_fade = 1.5f;
         // Alpha runs from 1 down to 0 over 1.5 seconds of frame time.
-        float now_t = 1.5f; 
+        float now_t = total_fade;
 
 
 
