@@ -17,19 +17,19 @@ public class Page_ChooseResourceType: MonoBehaviour
 	//内存限制非低内存设备，且具有获取剩余空间权限
 	public static void ResourceSwitch(NoArgeFunc lauchercallback, int defaultRes)
 	{
-        // True when no choice has been stored yet, despite the name; the default is then saved so
+        // True when no choice has been stored yet; the default is then saved so
         // later starts skip the prompt.
-        bool hasKey = !PlayerPrefs.HasKey("resourceTypeKeyRunTime");
+        bool noKey = !PlayerPrefs.HasKey("resourceTypeKeyRunTime");
 		// Roughly 1.7 GB of system memory is required before offering the choice.
 		bool hasMemory = SystemInfo.systemMemorySize > 1700;
 		bool getPermission = true;
-        if (hasKey)
+        if (noKey)
 		{
 			PlayerPrefs.SetInt("resourceTypeKeyRunTime", defaultRes);
 		}
 		// mTempory is never set to true here, so this path always falls through to calling the
 		// launcher directly.
-		if (hasKey && hasMemory && getPermission && mTempory)
+		if (noKey && hasMemory && getPermission && mTempory)
 		{
 			//弹窗询问是否进入省流量模式
 			//打开弹窗
