@@ -76,8 +76,8 @@ public class Page_GameTip : MonoBehaviour
                     }
                     else
                     {
-                        int hasFaded = 1;
-                        if(PlayerPrefs.GetInt(_mFadeState) == hasFaded)
+                        int readyToFade = 1;
+                        if(PlayerPrefs.GetInt(_mFadeState) == readyToFade)
                         {
                             FadeOut();
                         }
